@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Text;
 using System.Windows.Forms;
-using dshowtest;
 using core.H2;
 
 namespace H2G_Scripting
