@@ -101,7 +101,7 @@ namespace H2G_Scripting
             return chunkNumber;
         }
 
-        public static char[] separators = { ' ', '\r', '\n', '\t', '\0', '(', ')', '"', '.' };
+        public static char[] separators = { ' ', '\r', '\n', '\t', '\0', '(', ')', '"' };
         public static char[] trim = { ' ', '\r', '\n', '\t', '\0' };
 
         /// <summary>
