@@ -112,9 +112,9 @@ namespace H2G_Scripting
             else
             {
                 valueType = new ValueType((int)blockElement.Value_Type);
-                // Types 5 to 8 keep their value inline; every other type is printed from its
-                // string entry.
-                if (valueType.type > 4 && valueType.type < 9)
+                // Types 5 to 8 keep their value inline, unless the record names a global or a
+                // named value (expression type 13); everything else is printed from its string entry.
+                if (valueType.type > 4 && valueType.type < 9 && (int)blockElement.Expression_Type != 13)
                     switch (valueType.type)
                     {
                         case 5: syntax.scriptText += BitConverter.ToBoolean(blockElement.Value, 0).ToString(); break;//bool
