@@ -653,8 +653,8 @@ namespace H2G_Scripting
             for (int i = 0; i < scnr.Globals.ChunkCount; i++)
             {
                 scnr.Globals_Layout globalBlock = (scnr.Globals_Layout)scnr.Globals.GetChunk(i);
-                // The tag name is compared without trimming '\0', unlike the header constructors.
-                if (globalBlock.Name.Value == str)
+                // Names are stored padded with '\0', so the padding is trimmed before comparing.
+                if (globalBlock.Name.Value.TrimEnd('\0') == str)
                 {
                     expType = 13;
                     value = BitConverter.GetBytes(i);
@@ -683,7 +683,7 @@ namespace H2G_Scripting
             for (int i = 0; i < scnr.Globals.ChunkCount; i++)
             {
                 scnr.Globals_Layout globalBlock = (scnr.Globals_Layout)scnr.Globals.GetChunk(i);
-                if (globalBlock.Name.Value == str)
+                if (globalBlock.Name.Value.TrimEnd('\0') == str)
                 {
                     expType = 13;
                     value = BitConverter.GetBytes(i);
