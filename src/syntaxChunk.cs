@@ -625,7 +625,7 @@ namespace H2G_Scripting
                     case "script_object":
                         value = Values.script_objects[str];
                         return true;
-                    case "script_biped":
+                    case "script_unit":
                         value = Values.script_objects[str];
                         return true;
                     case "script_vehicle":
