@@ -764,9 +764,9 @@ namespace H2G_Scripting
             else
             {
                 this.cmd = str;
-                // Any existing occurrence of the text is reused and nothing is inserted. Only text
-                // that is not found is appended.
-                this.position = ScriptString.total.IndexOf(str);
+                // An existing occurrence of the text that ends at a terminator is reused and nothing
+                // is inserted. Only text that is not found is appended.
+                this.position = ScriptString.total.IndexOf(str + "\0", StringComparison.Ordinal);
                 if (this.position >= 0)
                     return;
                 int length = ScriptString.total.Length;
