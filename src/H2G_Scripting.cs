@@ -812,9 +812,9 @@ namespace H2G_Scripting
 
         public static void readStrings(ref DecompiledTagInterface tagInterface)
         {
-            // This appends every Script_Data byte to whatever total already holds and does not
-            // reset it first. A null total concatenates as empty.
+            // Starts from an empty table, so an earlier scenario's strings are not kept.
             ScriptString.scnr = (scnr)(object)((MetaInterface)tagInterface).Header.GetChunk(0);
+            ScriptString.total = "";
             for (int index = 0; index < ScriptString.scnr.Script_Data.ChunkCount; ++index)
             {
                 char ch = (char)((scnr.Script_Data_Layout)(object)ScriptString.scnr.Script_Data.GetChunk(index)).Character.Value;
