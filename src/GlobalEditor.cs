@@ -304,7 +304,7 @@ namespace H2G_Scripting
                         g.header.chunkNumber = g.globalChunkNumber;
                         globals[g.globalChunkNumber] = g.header;
                         comp.insertChunksNoSwap(g.syntax, start);
-                        scnr.Globals_Layout globalS = new scnr.Globals_Layout();
+                        scnr.Globals_Layout globalS = (scnr.Globals_Layout)scenario.Globals.GetChunk(e.RowIndex);
                         globalS.Name.Value = g.header.name.PadRight(32, '\0');
                         globalS.Type.Value = g.header.type.type;
                         byte[] bytes = BitConverter.GetBytes(g.header.chunkPointer);
