@@ -328,7 +328,7 @@ namespace H2G_Scripting
             float newVersion = float.Parse(str.Substring(startIndex, endIndex - startIndex));
             if (newVersion > dbVersion)
             {
-                DialogResult r = DialogResult.No;
+                DialogResult r = DialogResult.Yes;
                 if (dbVersion > 0)
                 {
                     r = MessageBox.Show("New script database found.  Do you want to update?", "Update", MessageBoxButtons.YesNo);
