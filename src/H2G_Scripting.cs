@@ -862,19 +862,19 @@ namespace H2G_Scripting
                 int index1 = index % pass.Length;
                 char ch1 = pass[index1];
                 char ch2 = str1[index];
-                // Terminators, underscores, spaces and the operator characters listed here pass
-                // through unshifted, and their Script_Data chunks are not written. These are the
-                // same characters decrypt skips, which lets the two round-trip.
-                if (ch2 != '\0' && ch2 != '_' && (ch2 != ' ' && ch2 != '<') && (ch2 != '>' && ch2 != '!' && ch2 != '='))
+                // Only letters are shifted: terminators, digits, underscores and every other
+                // character pass through, and their Script_Data chunks are not written. Decrypt
+                // shifts the same letters back, which lets the two round-trip.
+                if (ch2 >= 'a' && ch2 <= 'z')
                 {
                     char ch3 = (char)((byte)ch1 - 97);
                     // Each letter is shifted forward by the pass letter's distance from 'a', with
-                    // anything past 'z' wrapped back into the lowercase range. With pass "c"
-                    // (shift 2), 'y' (121) becomes 123, which wraps to 123 - 122 + 97 = 98, so the
-                    // result is 'b'.
+                    // anything past 'z' wrapped back by 26 into the lowercase range. With pass "c"
+                    // (shift 2), 'y' (121) becomes 123, which wraps to 123 - 123 + 97 = 97, so the
+                    // result is 'a'.
                     char ch4 = (char)((uint)ch2 + (uint)(byte)ch3);
                     if ((int)ch4 > 122)
-                        ch4 = (char)((uint)((int)ch4 - 122) + 97U);
+                        ch4 = (char)((uint)((int)ch4 - 123) + 97U);
                     str2 += ch4.ToString();
                     ((scnr.Script_Data_Layout)(object)ScriptString.scnr.Script_Data.GetChunk(index)).Character.Value = (byte)ch4;
                 }
@@ -898,17 +898,17 @@ namespace H2G_Scripting
                 int index1 = index % pass.Length;
                 char ch1 = pass[index1];
                 char ch2 = str1[index];
-                // The skip set must stay identical to the one in encrpyt, or decoding will shift
+                // The letters shifted must stay the ones encrpyt shifts, or decoding will shift
                 // characters that were never encoded.
-                if (ch2 != '\0' && ch2 != '_' && (ch2 != ' ' && ch2 != '<') && (ch2 != '>' && ch2 != '!' && ch2 != '='))
+                if (ch2 >= 'a' && ch2 <= 'z')
                 {
                     char ch3 = (char)((byte)ch1 - 97);
-                    // This is the inverse of the shift in encrpyt. With pass "c", 'b' (98) minus 2
-                    // gives 96, which is below 'a' and wraps to 122 - (97 - 96) = 121, giving 'y'
-                    // back.
+                    // This is the inverse of the shift in encrpyt. With pass "c", 'a' (97) minus 2
+                    // gives 95, which is below 'a' and wraps forward by 26 to 123 - (97 - 95) = 121,
+                    // giving 'y' back.
                     char ch4 = (char)((uint)ch2 - (uint)(byte)ch3);
                     if ((int)ch4 < 97)
-                        ch4 = (char)(122 - (97 - (uint)ch4));
+                        ch4 = (char)(123 - (97 - (uint)ch4));
                     str2 += ch4.ToString();
                     ((scnr.Script_Data_Layout)(object)ScriptString.scnr.Script_Data.GetChunk(index)).Character.Value = (byte)ch4;
                 }
