@@ -35,11 +35,12 @@ namespace H2G_Scripting
             string[] splitHeader;
 
             // With no '(' the value is a plain literal; the header ends after the third word, for
-            // example "(global short x 5" gives stop just past "x".
+            // example "(global short x 5" gives stop just past "x". The name is looked for after
+            // "(global " and the type, so a name inside either is not taken for it.
             if (stop < 0)
             {
                 splitHeader = script.Split(ScriptCompiler.trim, StringSplitOptions.RemoveEmptyEntries);
-                stop = script.IndexOf(splitHeader[2])+splitHeader[2].Length;
+                stop = script.IndexOf(splitHeader[2], 8 + splitHeader[1].Length)+splitHeader[2].Length;
             }
 
             header = new GlobalHeader(script.Substring(start, stop - start));
