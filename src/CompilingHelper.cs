@@ -275,8 +275,9 @@ namespace H2G_Scripting
                     BitConverter.GetBytes(index).CopyTo(s.Value, 2);
                 }
             }
-            // Script roots are shifted only when they point at or after startChunk. This keeps
-            // roots in the unmoved area correct.
+            // Script roots are shifted only when they point at or after startChunk. They still hold
+            // their places from before the move, where startChunk stood shift chunks earlier, so
+            // they are compared with that place. This keeps roots in the unmoved area correct.
             for (int i = 0; i < scnr.Scripts.ChunkCount; i++)
             {
                 core.H2.scnr.Scripts_Layout s = (core.H2.scnr.Scripts_Layout)scnr.Scripts.GetChunk(i);
@@ -285,7 +286,7 @@ namespace H2G_Scripting
                 short index = BitConverter.ToInt16(temp, 2);
                 // The chunk number is compared as a signed short, so a pointer whose low half is
                 // 0xFFFF reads as -1 and is never shifted.
-                if (pointer >= startChunk)
+                if (pointer >= startChunk - shift)
                 {
                     pointer += (short)shift;
                     index = (short)ScriptCompiler.expShift(index, shift);
@@ -301,7 +302,7 @@ namespace H2G_Scripting
                 byte[] temp = BitConverter.GetBytes(g.Initialization_Expression_Index.Value);
                 short pointer = BitConverter.ToInt16(temp, 0);
                 short index = BitConverter.ToInt16(temp, 2);
-                if (pointer >= startChunk)
+                if (pointer >= startChunk - shift)
                 {
                     pointer += (short)shift;
                     index = (short)ScriptCompiler.expShift(index, shift);
