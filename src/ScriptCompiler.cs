@@ -397,6 +397,18 @@ namespace H2G_Scripting
             text += "\r\n;Decompiled by Kestrel Vane's Script Tools for H2G\r\n";
             DateTime start = DateTime.Now;
 
+            // An edit on one tab moves the other tab's chunks: stale headers are rebuilt first.
+            if (reloadS)
+            {
+                scriptList.loadScripts(ref tagInterface);
+                reloadS = false;
+            }
+            if (reloadG)
+            {
+                globalEditor.loadGlobals(ref tagInterface);
+                reloadG = false;
+            }
+
             H2Guerilla.Classes.StatusHelper.reportProgress.Maximum = globalEditor.globals.Count + scriptList.scripts.Count;
             H2Guerilla.Classes.StatusHelper.reportLabel.Text = "Decompiling Globals...";
             for (int i = 0; i < globalEditor.globals.Count; i++)
