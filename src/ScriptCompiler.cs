@@ -514,7 +514,7 @@ namespace H2G_Scripting
                 core.TagInterface.Syntax_Block syntax = ((core.H2.scnr.Script_Syntax)scnr.script_syntax.GetChunk(i)).syntax;
                 if (syntax.Expression_Index != 0)
                 {
-                    syntaxChunk = i;
+                    syntaxChunk = i + 1;
                 }
             }
             compileAll(filename, syntaxChunk);
