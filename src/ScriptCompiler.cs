@@ -538,6 +538,8 @@ namespace H2G_Scripting
                 }
                 text += "\r\n" + line;
             }
+            sr.Close();
+            fs.Close();
             text = text.Trim(ScriptCompiler.trim);
             string[] scn;
             scn = text.Split(new string[] { "(global " }, StringSplitOptions.None);
