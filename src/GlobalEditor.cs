@@ -345,9 +345,11 @@ namespace H2G_Scripting
         {
             if (editing >= 0)
             {
-                dataGridView1.CurrentCell = dataGridView1.Rows[editing].Cells[2];
-                dataGridView1.BeginEdit(true);
+                // Cleared before the move, which raises SelectionChanged again.
+                int row = editing;
                 editing = -1;
+                dataGridView1.CurrentCell = dataGridView1.Rows[row].Cells[2];
+                dataGridView1.BeginEdit(true);
             }
             else if (update >= 0)
             {
