@@ -246,6 +246,8 @@ namespace H2G_Scripting
                         g.name = (string)dataGridView1.Rows[e.RowIndex].Cells[e.ColumnIndex].Value;
                         // Names are stored padded with nulls to 32 characters.
                         globalS.Name.Value = g.name.PadRight(32, '\0');
+                        // Reloads again, so the header's text carries the new name too.
+                        loadGlobals(ref TagInterface);
                         updateRow(e.RowIndex);
                         break;
                     }
