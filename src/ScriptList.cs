@@ -162,7 +162,7 @@ namespace H2G_Scripting
         /// replaced at the same start, its Scripts entry takes the new header, and later pointers
         /// move by as many chunks as script_syntax grew or shrank. A failed compile writes nothing.
         /// </summary>
-        public void compileScript(int chunkNumber, string text)
+        private void compileScript(int chunkNumber, string text)
         {
             reloadIfStale();
             Script script = new Script();

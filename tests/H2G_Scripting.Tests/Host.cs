@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using core;
@@ -35,10 +36,10 @@ namespace H2G_Scripting.Tests
             AppDomain.CurrentDomain.DomainUnload += delegate { File.Delete(StartupDb); };
         }
 
-        public Host(string scenario = "scenario.xml")
+        public Host()
         {
             File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "db.xml"), StartupDb, true);
-            string path = Data(scenario);
+            string path = Data("scenario.xml");
             ProgramSettings.DecompiledTagsPath = Path.Combine(DataDir, "tags");
             Tag = HostProgram.ScenarioFile.Load(path);
             Plugin = new ScriptCompiler();
@@ -129,7 +130,7 @@ namespace H2G_Scripting.Tests
             timer.Interval = 50;
             timer.Tick += delegate
             {
-                foreach (Form form in new List<Form>(Application.OpenForms.Cast()))
+                foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
                 {
                     if (!form.Visible)
                         continue;
@@ -172,12 +173,6 @@ namespace H2G_Scripting.Tests
                 timer.Dispose();
             }
             return shown;
-        }
-
-        private static IEnumerable<Form> Cast(this FormCollection forms)
-        {
-            foreach (Form form in forms)
-                yield return form;
         }
     }
 }
