@@ -654,7 +654,9 @@ namespace H2G_Scripting
             {
                 scnr.Globals_Layout globalBlock = (scnr.Globals_Layout)scnr.Globals.GetChunk(i);
                 // Names are stored padded with '\0', so the padding is trimmed before comparing.
-                if (globalBlock.Name.Value.TrimEnd('\0') == str)
+                // A global fits only an argument of its own type, by the rule of ValueType.compare.
+                ValueType globalType = new ValueType((int)globalBlock.Type.Value);
+                if (globalBlock.Name.Value.TrimEnd('\0') == str && ValueType.compare(prediction, ref globalType))
                 {
                     expType = 13;
                     value = BitConverter.GetBytes(i);

@@ -36,6 +36,17 @@ namespace H2G_Scripting.Tests
         }
 
         [Fact]
+        public void Set_on_a_short_or_real_global_takes_the_permutation_of_the_globals_type()
+        {
+            Host host = new Host();
+            string file = Path.Combine(Path.GetTempPath(), "set.txt");
+            File.WriteAllText(file, "(global short lives 2)\n(global real speed 1.5)\n(script startup s (begin (set lives 5) (set speed 2.5) (set lives (+ lives 1))))");
+
+            Assert.StartsWith("Done.", host.CompileAll(file).Single());
+            Assert.Equal("(global short lives 2)\r\n(global real speed 1.5)\r\n\r\n(script startup s\r\n (begin (set lives 5) (set speed 2.5) (set lives (+ lives 1))\r\n  )\r\n)", host.DecompileAll());
+        }
+
+        [Fact]
         public void A_tag_argument_is_a_tag_file_in_the_tags_folder_or_a_global()
         {
             Host host = new Host();
