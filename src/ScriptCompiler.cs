@@ -307,6 +307,7 @@ namespace H2G_Scripting
         {
             System.Net.WebClient wc = new System.Net.WebClient();
             string str = "";
+            float newVersion;
             try
             {
                 str = wc.DownloadString("http://scriptdb.example/scripts/commands.php?xml");
@@ -314,6 +315,10 @@ namespace H2G_Scripting
                 {
                     throw new Exception();
                 }
+                // A reply with no quoted version, such as an error page, fails like no reply.
+                int startIndex = str.IndexOf('\'') + 1;
+                int endIndex = str.IndexOf('\'', startIndex);
+                newVersion = float.Parse(str.Substring(startIndex, endIndex - startIndex));
             }
             catch
             {
@@ -323,9 +328,6 @@ namespace H2G_Scripting
                 }
                 return;
             }
-            int startIndex = str.IndexOf('\'') + 1;
-            int endIndex = str.IndexOf('\'', startIndex);
-            float newVersion = float.Parse(str.Substring(startIndex, endIndex - startIndex));
             if (newVersion > dbVersion)
             {
                 DialogResult r = DialogResult.Yes;
@@ -341,7 +343,8 @@ namespace H2G_Scripting
                     sw.Close();
                     fs.Close();
                     MessageBox.Show("Update complete, reloading database.");
-                    readDatabase();
+                    // Reloaded on the UI thread, which reads the command tables.
+                    this.Invoke(new MethodInvoker(readDatabase));
                 }
             }
         }
