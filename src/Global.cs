@@ -60,7 +60,7 @@ namespace H2G_Scripting
             string strCmd = "";
             // A leading '(' starts an expression; anything else is a single literal read up to the
             // first separator.
-            if (syntax.scriptText.Substring(0, 1) == "(")
+            if (syntax.scriptText.StartsWith("("))
             {
                 syntax.scriptText = syntax.scriptText.Remove(0, 1);
                 strCmd = "(";

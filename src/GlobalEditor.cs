@@ -268,7 +268,7 @@ namespace H2G_Scripting
                         // Builds script text such as "(global short x 5)" from type, name and the
                         // typed value.
                         string cont = "(global "+orig.type.name+" "+orig.name;
-                        cont += " "+(string)dataGridView1.Rows[e.RowIndex].Cells[2].Value;
+                        cont += " "+Convert.ToString(dataGridView1.Rows[e.RowIndex].Cells[2].Value);
                         cont += ")";
                         g.globalChunkNumber = e.RowIndex;
                         g.header = orig;

@@ -33,6 +33,9 @@ namespace H2G_Scripting
 
             int start = 0;
             int stop = script.IndexOf('(',1);
+            // With no '(' after the header the body is empty and ends at the last ')'.
+            if (stop < 0)
+                stop = script.LastIndexOf(')');
 
             header = new ScriptHeader(script.Substring(start, stop - start));
             syntax = new Syntax();
@@ -46,9 +49,7 @@ namespace H2G_Scripting
 
             //Call the recursive compile function
             syntax.scnr = (scnr)tagInterface.Header.GetChunk(0);
-            // Requires at least six characters after the header; shorter text throws here, outside
-            // the try block.
-            if (syntax.scriptText.Substring(0, 6) != "(begin")
+            if (!syntax.scriptText.StartsWith("(begin"))
             {
                 MessageBox.Show("Scripts must start with (begin. Ending compilation.");
                 return;
