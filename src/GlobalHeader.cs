@@ -42,7 +42,8 @@ namespace H2G_Scripting
             text = str;
 
             // On failure finished stays false, so nothing is written.
-            if (str.Substring(0, 7) != "(global")
+            // The keyword must be followed by a type and a space after it.
+            if (!str.StartsWith("(global") || str.IndexOf(' ', Math.Min(8, str.Length)) < 0)
             {
                 System.Windows.Forms.MessageBox.Show("Error in the header!\nCompilation will proceed, but nothing will be written.");
                 return;

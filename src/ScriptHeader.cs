@@ -45,7 +45,8 @@ namespace H2G_Scripting
             text = str;
 
             // On failure finished stays false, which stops the caller from writing anything.
-            if (str.Substring(0, 7) != "(script")
+            // The keyword must be followed by a type and a space after it.
+            if (!str.StartsWith("(script") || str.IndexOf(' ', Math.Min(8, str.Length)) < 0)
             {
                 System.Windows.Forms.MessageBox.Show("Error in the header!\nCompilation will proceed, but nothing will be written.");
                 return;
