@@ -243,7 +243,14 @@ namespace H2G_Scripting
                         GlobalHeader g = globals[e.RowIndex];
                         scnr scenario = (scnr)TagInterface.Header.GetChunk(0);
                         scnr.Globals_Layout globalS = (scnr.Globals_Layout)scenario.Globals.GetChunk(e.RowIndex);
-                        g.name = (string)dataGridView1.Rows[e.RowIndex].Cells[e.ColumnIndex].Value;
+                        // A cleared cell (null, DBNull or empty) leaves the name as it was.
+                        string name = dataGridView1.Rows[e.RowIndex].Cells[e.ColumnIndex].Value as string;
+                        if (string.IsNullOrEmpty(name))
+                        {
+                            updateRow(e.RowIndex);
+                            break;
+                        }
+                        g.name = name;
                         // Names are stored padded with nulls to 32 characters.
                         globalS.Name.Value = g.name.PadRight(32, '\0');
                         // Reloads again, so the header's text carries the new name too.
@@ -381,12 +388,10 @@ namespace H2G_Scripting
             comp.scnr = scenario;
             int start = comp.firstChunk(owner.syntax);
             int removed = 0;
-            // If start is 0, c begins at -1 and the do-loop still reads chunk -1 once before the
-            // while test runs.
             int c = start - 1;
             // Walks backwards from the chunk before the first one, counting chunks with a zero
             // Expression_Index; stops at the first nonzero one or at index 0.
-            do
+            while (c >= 0)
             {
                 scnr.Script_Syntax ss = (scnr.Script_Syntax)scenario.script_syntax.GetChunk(c);
                 if (ss.syntax.Expression_Index != 0)
@@ -395,7 +400,7 @@ namespace H2G_Scripting
                 }
                 removed++;
                 c--;
-            } while (c >= 0);
+            }
             // Deletes the run of chunks with a zero Expression_Index just before the global's
             // first chunk together with its own chunks, then shifts later references back by the
             // same count so pointers stay in line.
@@ -478,7 +483,8 @@ namespace H2G_Scripting
 
         private void dataGridView1_CellClick(object sender, DataGridViewCellEventArgs e)
         {
-            if (e.ColumnIndex != 3)
+            // A click on the column header comes with row -1.
+            if (e.ColumnIndex != 3 || e.RowIndex < 0)
                 return;
             deleteGlobal(e.RowIndex);
         }

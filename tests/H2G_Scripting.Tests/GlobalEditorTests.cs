@@ -9,7 +9,7 @@ namespace H2G_Scripting.Tests
     {
         private const string Main = "(script startup main\r\n (begin (sleep b) (set c False)\r\n  )\r\n)";
 
-        private static void Edit(DataGridView grid, int row, int column, string value)
+        private static void Edit(DataGridView grid, int row, int column, object value)
         {
             grid.Rows[row].Cells[column].Value = value;
             Host.Raise(grid, "OnCellEndEdit", new DataGridViewCellEventArgs(column, row));
@@ -49,6 +49,19 @@ namespace H2G_Scripting.Tests
         }
 
         [Fact]
+        public void A_cleared_name_cell_keeps_the_globals_name()
+        {
+            Host host = new Host();
+            host.CompileAll("globals.txt");
+            DataGridView grid = host.Plugin.globalEditor.dataGridView1;
+
+            Edit(grid, 2, 0, System.DBNull.Value);
+
+            Assert.Equal("c", ((scnr.Globals_Layout)host.Scenario.Globals.GetChunk(2)).Name.Value.TrimEnd('\0'));
+            Assert.Equal("c", grid.Rows[2].Cells[0].Value);
+        }
+
+        [Fact]
         public void Add_New_appends_a_global_and_the_X_column_deletes_one()
         {
             Host host = new Host();
@@ -57,6 +70,10 @@ namespace H2G_Scripting.Tests
 
             Host.Click(host.Plugin.globalEditor, "buttonAdd");
             Assert.Equal(new object[] { "new", "bool", "True", "X" }, grid.Rows[3].Cells.Cast<DataGridViewCell>().Select(c => c.Value));
+            // A click on the column's header, row -1, deletes nothing. Mono raises no CellClick for
+            // it, so the handler is called as .NET's grid calls it.
+            System.Reflection.MethodInfo cellClick = typeof(GlobalEditor).GetMethod("dataGridView1_CellClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            Assert.Empty(Dialogs.Answer(() => cellClick.Invoke(host.Plugin.globalEditor, new object[] { grid, new DataGridViewCellEventArgs(3, -1) })));
             Host.Raise(grid, "OnCellClick", new DataGridViewCellEventArgs(3, 1));
 
             Assert.Equal(new[] { "a", "c", "new" }, grid.Rows.Cast<DataGridViewRow>().Select(r => r.Cells[0].Value));
