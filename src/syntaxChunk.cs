@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 using core;
@@ -326,7 +327,9 @@ namespace H2G_Scripting
                             ScriptPermutation temp = ScriptCompiler.commands[identity, i];
 
                             ValueType _return = new ValueType(temp.returnType.type);
-                            if (temp.arguments.Equals(bsc.arguments) && ValueType.compare(sc.arguments[parent.childCount - 2], ref _return))
+                            // The argument lists are compared by their types, so a permutation with the
+                            // same arguments and a fitting return type is taken.
+                            if (temp.arguments.Select(a => a.type).SequenceEqual(bsc.arguments.Select(a => a.type)) && ValueType.compare(sc.arguments[parent.childCount - 2], ref _return))
                             {
                                 permutation = i;
                                 valueType = _return;

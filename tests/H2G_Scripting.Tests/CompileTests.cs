@@ -47,6 +47,18 @@ namespace H2G_Scripting.Tests
         }
 
         [Fact]
+        public void A_nested_command_takes_the_permutation_with_the_same_arguments_whose_return_fits()
+        {
+            Host host = new Host();
+            ScriptCompiler.commands["game_difficulty_get"].permutations.Add(new ScriptPermutation { returnType = new ValueType("short"), arguments = new System.Collections.Generic.List<ValueType>() });
+            string file = Path.Combine(Path.GetTempPath(), "nested.txt");
+            File.WriteAllText(file, "(script startup s (begin (sleep (game_difficulty_get))))");
+
+            Assert.StartsWith("Done.", host.CompileAll(file).Single());
+            Assert.Equal("(script startup s\r\n (begin (sleep (game_difficulty_get))\r\n  )\r\n)", host.DecompileAll());
+        }
+
+        [Fact]
         public void A_tag_argument_is_a_tag_file_in_the_tags_folder_or_a_global()
         {
             Host host = new Host();
