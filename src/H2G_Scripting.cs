@@ -94,9 +94,9 @@ namespace H2G_Scripting
                     return Values.object_lists;
                 case "difficulty":
                     return Values.difficulties;
-                case "ai_teams":
+                case "ai_team":
                     return Values.ai_teams;
-                case "damage_states":
+                case "damage_state":
                     return Values.damage_states;
                 case "script_object":
                     return Values.script_objects;

@@ -32,6 +32,7 @@ namespace H2G_Scripting.Tests
 
             Assert.Equal("Error in compilation. Error details:\nNo database entry found which matches arguments for ai_set_team", shown.Single());
             Assert.False(script.finished);
+            Assert.Same(Values.damage_states, Values.getValue("damage_state"));
         }
     }
 }

@@ -91,7 +91,7 @@
   <Override name="difficulty" add="true">
     <value name="casual" value="04000000" />
   </Override>
-  <Override name="ai_teams">
+  <Override name="ai_team">
     <value name="allies" value="01000000" />
     <value name="enemies" value="02000000" />
   </Override>
