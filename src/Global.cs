@@ -40,7 +40,11 @@ namespace H2G_Scripting
             if (stop < 0)
             {
                 splitHeader = script.Split(ScriptCompiler.trim, StringSplitOptions.RemoveEmptyEntries);
-                stop = script.IndexOf(splitHeader[2], 8 + splitHeader[1].Length)+splitHeader[2].Length;
+                // With fewer than four words no value follows the name: the header runs to the last ')'.
+                if (splitHeader.Length < 4)
+                    stop = script.LastIndexOf(')');
+                else
+                    stop = script.IndexOf(splitHeader[2], 8 + splitHeader[1].Length)+splitHeader[2].Length;
             }
 
             header = new GlobalHeader(script.Substring(start, stop - start));

@@ -107,7 +107,7 @@ namespace H2G_Scripting.Tests
         [InlineData("(script startup s (begin (no_such_command 1)))", "Error in compilation. Error details:\nUnknown command: no_such_command")]
         [InlineData("(script startup s (begin (second)))", "Error in compilation. Error details:\nCall to non-static script second")]
         [InlineData("(global short s abc)", "Error in compilation. Error details:\nUnable to parse global value.")]
-        [InlineData("(global short s )", "Error in compilation. Error details:\nUnable to parse global value.")]
+        [InlineData("(global short s)", "Error in compilation. Error details:\nUnable to parse global value.")]
         [InlineData("(script startup s (begin (sound_impulse_start sound\\missing crate_1 1)))", "Error in compilation. Error details:\nNo database entry found which matches arguments for sound_impulse_start")]
         public void A_script_or_global_in_error_shows_why_and_the_rest_compiles_when_continued(string bad, string message)
         {
