@@ -343,8 +343,7 @@ namespace H2G_Scripting
                     sw.Close();
                     fs.Close();
                     MessageBox.Show("Update complete, reloading database.");
-                    // Reloaded on the UI thread, which reads the command tables.
-                    this.Invoke(new MethodInvoker(readDatabase));
+                    readDatabase();
                 }
             }
         }
