@@ -123,8 +123,8 @@ namespace H2G_Scripting
         /// </summary>
         public static void InitializeValues(scnr scnr)
         {
-            Values.bools = new Values() { names = new string[2] { "true", "false" }, values = new byte[2][] { new byte[4] { (byte)1, byte.MaxValue, byte.MaxValue, byte.MaxValue }, new byte[4] { (byte)0, byte.MaxValue, byte.MaxValue, byte.MaxValue } } };
-            Values.shorts = new Values() { names = new string[12] { "ai_combat_status_alert", "ai_combat_status_active", "ai_combat_status_uninspected", "ai_combat_stats_definite", "ai_combat_status_certain", "ai_combat_status_visible", "ai_combat_status_clear_los", "ai_combat_status_dangerous", "ai_combat_status_idle", "ai_movement_patrol", "ai_movement_combat", "ai_movement_flee" }, values = new byte[12][] { new byte[4] { (byte)39, (byte)131, byte.MaxValue, byte.MaxValue }, new byte[4] { (byte)40, (byte)131, byte.MaxValue, byte.MaxValue }, new byte[4] { (byte)41, (byte)131, byte.MaxValue, byte.MaxValue }, new byte[4] { (byte)42, (byte)131, byte.MaxValue, byte.MaxValue }, new byte[4] { (byte)43, (byte)131, byte.MaxValue, byte.MaxValue }, new byte[4] { (byte)44, (byte)131, byte.MaxValue, byte.MaxValue }, new byte[4] { (byte)45, (byte)131, byte.MaxValue, byte.MaxValue }, new byte[4] { (byte)46, (byte)131, byte.MaxValue, byte.MaxValue }, new byte[4] { (byte)47, (byte)131, byte.MaxValue, byte.MaxValue }, new byte[4] { (byte)48, (byte)131, byte.MaxValue, byte.MaxValue }, new byte[4] { (byte)49, (byte)131, byte.MaxValue, byte.MaxValue }, new byte[4] { (byte)50, (byte)131, byte.MaxValue, byte.MaxValue } } };
+            Values.bools = new Values() { names = new string[2] { "true", "false" }, values = new byte[2][] { new byte[4] { 1, byte.MaxValue, byte.MaxValue, byte.MaxValue }, new byte[4] { 0, byte.MaxValue, byte.MaxValue, byte.MaxValue } } };
+            Values.shorts = new Values() { names = new string[12] { "ai_combat_status_alert", "ai_combat_status_active", "ai_combat_status_uninspected", "ai_combat_stats_definite", "ai_combat_status_certain", "ai_combat_status_visible", "ai_combat_status_clear_los", "ai_combat_status_dangerous", "ai_combat_status_idle", "ai_movement_patrol", "ai_movement_combat", "ai_movement_flee" }, values = new byte[12][] { new byte[4] { 39, 131, byte.MaxValue, byte.MaxValue }, new byte[4] { 40, 131, byte.MaxValue, byte.MaxValue }, new byte[4] { 41, 131, byte.MaxValue, byte.MaxValue }, new byte[4] { 42, 131, byte.MaxValue, byte.MaxValue }, new byte[4] { 43, 131, byte.MaxValue, byte.MaxValue }, new byte[4] { 44, 131, byte.MaxValue, byte.MaxValue }, new byte[4] { 45, 131, byte.MaxValue, byte.MaxValue }, new byte[4] { 46, 131, byte.MaxValue, byte.MaxValue }, new byte[4] { 47, 131, byte.MaxValue, byte.MaxValue }, new byte[4] { 48, 131, byte.MaxValue, byte.MaxValue }, new byte[4] { 49, 131, byte.MaxValue, byte.MaxValue }, new byte[4] { 50, 131, byte.MaxValue, byte.MaxValue } } };
 
             Values.scripts = new Values(scnr.Scripts, Values.Type.Short);
             Values.vehicle_seats = new VSValues(scnr.Vehicle_Seats);
@@ -143,10 +143,10 @@ namespace H2G_Scripting
             Values.locations = new LocValues(scnr.Script_Locations);
             Values.object_lists = new Values(scnr.Script_Objects, Values.Type.Short);
             // Appended after the per-object entries, so it takes the last index.
-            Values.object_lists.Add("ai_current_actor", new byte[4] { (byte)30, (byte)131, byte.MaxValue, byte.MaxValue });
-            Values.difficulties = new Values() { names = new string[4] { "easy", "normal", "heroic", "legendary" }, values = new byte[4][] { new byte[4] { (byte)0, (byte)0, byte.MaxValue, byte.MaxValue }, new byte[4] { (byte)1, (byte)0, byte.MaxValue, byte.MaxValue }, new byte[4] { (byte)2, (byte)0, byte.MaxValue, byte.MaxValue }, new byte[4] { (byte)3, (byte)0, byte.MaxValue, byte.MaxValue } } };
-            Values.ai_teams = new Values() { names = new string[7] { "player", "human", "covenant", "flood", "sentinel", "heretic", "prophet" }, values = new byte[7][] { new byte[4] { (byte)1, (byte)0, byte.MaxValue, byte.MaxValue }, new byte[4] { (byte)2, (byte)0, byte.MaxValue, byte.MaxValue }, new byte[4] { (byte)3, (byte)0, byte.MaxValue, byte.MaxValue }, new byte[4] { (byte)4, (byte)0, byte.MaxValue, byte.MaxValue }, new byte[4] { (byte)5, (byte)0, byte.MaxValue, byte.MaxValue }, new byte[4] { (byte)6, (byte)0, byte.MaxValue, byte.MaxValue }, new byte[4] { (byte)7, (byte)0, byte.MaxValue, byte.MaxValue } } };
-            Values.damage_states = new Values() { names = new string[5] { "default", "minor", "medium", "heavy", "destroyed" }, values = new byte[5][] { new byte[4] { (byte)0, (byte)0, byte.MaxValue, byte.MaxValue }, new byte[4] { (byte)1, (byte)0, byte.MaxValue, byte.MaxValue }, new byte[4] { (byte)2, (byte)0, byte.MaxValue, byte.MaxValue }, new byte[4] { (byte)3, (byte)0, byte.MaxValue, byte.MaxValue }, new byte[4] { (byte)4, (byte)0, byte.MaxValue, byte.MaxValue } } };
+            Values.object_lists.Add("ai_current_actor", new byte[4] { 30, 131, byte.MaxValue, byte.MaxValue });
+            Values.difficulties = new Values() { names = new string[4] { "easy", "normal", "heroic", "legendary" }, values = new byte[4][] { new byte[4] { 0, 0, byte.MaxValue, byte.MaxValue }, new byte[4] { 1, 0, byte.MaxValue, byte.MaxValue }, new byte[4] { 2, 0, byte.MaxValue, byte.MaxValue }, new byte[4] { 3, 0, byte.MaxValue, byte.MaxValue } } };
+            Values.ai_teams = new Values() { names = new string[7] { "player", "human", "covenant", "flood", "sentinel", "heretic", "prophet" }, values = new byte[7][] { new byte[4] { 1, 0, byte.MaxValue, byte.MaxValue }, new byte[4] { 2, 0, byte.MaxValue, byte.MaxValue }, new byte[4] { 3, 0, byte.MaxValue, byte.MaxValue }, new byte[4] { 4, 0, byte.MaxValue, byte.MaxValue }, new byte[4] { 5, 0, byte.MaxValue, byte.MaxValue }, new byte[4] { 6, 0, byte.MaxValue, byte.MaxValue }, new byte[4] { 7, 0, byte.MaxValue, byte.MaxValue } } };
+            Values.damage_states = new Values() { names = new string[5] { "default", "minor", "medium", "heavy", "destroyed" }, values = new byte[5][] { new byte[4] { 0, 0, byte.MaxValue, byte.MaxValue }, new byte[4] { 1, 0, byte.MaxValue, byte.MaxValue }, new byte[4] { 2, 0, byte.MaxValue, byte.MaxValue }, new byte[4] { 3, 0, byte.MaxValue, byte.MaxValue }, new byte[4] { 4, 0, byte.MaxValue, byte.MaxValue } } };
             Values.script_objects = new SOValues(scnr.Script_Objects);
         }
 
@@ -163,34 +163,32 @@ namespace H2G_Scripting
         {
             this.names = new string[block.ChunkCount];
             this.values = new byte[block.ChunkCount][];
-            for (int index1 = 0; index1 < block.ChunkCount; ++index1)
+            for (int chunkIndex = 0; chunkIndex < block.ChunkCount; ++chunkIndex)
             {
-                TagBlockLayout chunk = block.GetChunk(index1);
-                for (int index2 = 0; index2 < chunk.Count; ++index2)
+                TagBlockLayout chunk = block.GetChunk(chunkIndex);
+                for (int fieldIndex = 0; fieldIndex < chunk.Count; ++fieldIndex)
                 {
-                    if (chunk[index2].Type == BaseObjectType.ASCIIString)
+                    if (chunk[fieldIndex].Type == BaseObjectType.ASCIIString)
                     {
                         // Trailing NUL padding is removed so the names compare equal to script
                         // text.
-                        this.names[index1] = ((core.TagInterface.String)(object)chunk[index2]).Value.TrimEnd(new char[1]);
-                        this.values[index1] = BitConverter.GetBytes(index1);
+                        this.names[chunkIndex] = ((core.TagInterface.String)chunk[fieldIndex]).Value.TrimEnd('\0');
+                        this.values[chunkIndex] = BitConverter.GetBytes(chunkIndex);
                         if (type == Values.Type.Short)
                         {
-                            this.values[index1][2] = byte.MaxValue;
-                            this.values[index1][3] = byte.MaxValue;
-                            break;
+                            this.values[chunkIndex][2] = byte.MaxValue;
+                            this.values[chunkIndex][3] = byte.MaxValue;
                         }
                         break;
                     }
-                    if (chunk[index2].Type == BaseObjectType.StringID)
+                    if (chunk[fieldIndex].Type == BaseObjectType.StringID)
                     {
-                        this.names[index1] = ((StringID)(object)chunk[index2]).Value;
-                        this.values[index1] = BitConverter.GetBytes(index1);
+                        this.names[chunkIndex] = ((StringID)chunk[fieldIndex]).Value;
+                        this.values[chunkIndex] = BitConverter.GetBytes(chunkIndex);
                         if (type == Values.Type.Short)
                         {
-                            this.values[index1][2] = byte.MaxValue;
-                            this.values[index1][3] = byte.MaxValue;
-                            break;
+                            this.values[chunkIndex][2] = byte.MaxValue;
+                            this.values[chunkIndex][3] = byte.MaxValue;
                         }
                         break;
                     }
@@ -204,14 +202,14 @@ namespace H2G_Scripting
         /// </summary>
         public void Add(string name, byte[] value)
         {
-            string[] strArray = new string[this.names.Length + 1];
-            this.names.CopyTo(strArray, 0);
-            strArray[strArray.Length - 1] = name;
-            byte[][] numArray = new byte[strArray.Length][];
-            this.values.CopyTo(numArray, 0);
-            numArray[numArray.Length - 1] = value;
-            this.names = strArray;
-            this.values = numArray;
+            string[] newNames = new string[this.names.Length + 1];
+            this.names.CopyTo(newNames, 0);
+            newNames[newNames.Length - 1] = name;
+            byte[][] newValues = new byte[newNames.Length][];
+            this.values.CopyTo(newValues, 0);
+            newValues[newValues.Length - 1] = value;
+            this.names = newNames;
+            this.values = newValues;
         }
 
         /// <summary>
@@ -271,30 +269,30 @@ namespace H2G_Scripting
         {
             if (this.block == null)
                 return;
-            for (int index1 = 0; index1 < this.block.ChunkCount; ++index1)
+            for (int chunkIndex = 0; chunkIndex < this.block.ChunkCount; ++chunkIndex)
             {
-                scnr.Vehicle_Seats_Layout chunk = (scnr.Vehicle_Seats_Layout)(object)this.block.GetChunk(index1);
+                scnr.Vehicle_Seats_Layout chunk = (scnr.Vehicle_Seats_Layout)this.block.GetChunk(chunkIndex);
                 string[] parts = chunk.Vehicle.TagName.Split('\\');
-                VSValues.Vehicle vehicle1 = new VSValues.Vehicle()
+                VSValues.Vehicle vehicle = new VSValues.Vehicle()
                 {
                     name = parts[parts.Length - 1],
                     seats = new List<string>()
                 };
-                for (int index2 = 0; index2 < this.vehicles.Count; ++index2)
+                for (int known = 0; known < this.vehicles.Count; ++known)
                 {
-                    if (this.vehicles[index2].name == vehicle1.name)
+                    if (this.vehicles[known].name == vehicle.name)
                     {
-                        for (int index3 = 0; index3 < 32; ++index3)
+                        for (int bit = 0; bit < 32; ++bit)
                         {
                             // The seat index equals the bit index, so the matching entry's seats
                             // list needs an element for every enabled bit.
-                            if (chunk.Seats.Bits[index3].BitEnabled)
-                                vehicle1.seats.Add(this.vehicles[index2].seats[index3]);
+                            if (chunk.Seats.Bits[bit].BitEnabled)
+                                vehicle.seats.Add(this.vehicles[known].seats[bit]);
                         }
                         break;
                     }
                 }
-                this.usedVehicles.Add(vehicle1);
+                this.usedVehicles.Add(vehicle);
             }
         }
 
@@ -307,30 +305,30 @@ namespace H2G_Scripting
         {
             get
             {
-                int index1 = 0;
-                int index2 = 0;
-                for (int index3 = 0; index3 < this.usedVehicles.Count; ++index3)
+                int count = 0;
+                int start = 0;
+                for (int vehicle = 0; vehicle < this.usedVehicles.Count; ++vehicle)
                 {
-                    bool flag = true;
-                    for (int index4 = 0; index4 < this.usedVehicles[index3].seats.Count; ++index4)
+                    bool allMatch = true;
+                    for (int seat = 0; seat < this.usedVehicles[vehicle].seats.Count; ++seat)
                     {
-                        if (!this.usedVehicles[index3].seats[index4].StartsWith(str))
+                        if (!this.usedVehicles[vehicle].seats[seat].StartsWith(str))
                         {
-                            flag = false;
+                            allMatch = false;
                             break;
                         }
                     }
-                    if (flag)
+                    if (allMatch)
                     {
-                        if (index1 == 0)
-                            index2 = index3;
-                        ++index1;
+                        if (count == 0)
+                            start = vehicle;
+                        ++count;
                     }
-                    else if (index1 > 0)
+                    else if (count > 0)
                         break;
                 }
-                if (index1 > 0)
-                    return new byte[4] { (byte)index2, (byte)0, (byte)index1, (byte)0 };
+                if (count > 0)
+                    return new byte[4] { (byte)start, 0, (byte)count, 0 };
                 // Throws when no vehicle matches.
                 throw new Exception();
             }
@@ -352,58 +350,58 @@ namespace H2G_Scripting
         /// </summary>
         public AIValues(TagBlock squads, TagBlock squadtypes)
         {
-            List<string> stringList = new List<string>();
-            List<byte[]> numArrayList = new List<byte[]>();
-            stringList.Add("ai_current_actor");
-            stringList.Add("ai_current_squad");
-            numArrayList.Add(new byte[4]
+            List<string> nameList = new List<string>();
+            List<byte[]> valueList = new List<byte[]>();
+            nameList.Add("ai_current_actor");
+            nameList.Add("ai_current_squad");
+            valueList.Add(new byte[4]
             {
-        (byte) 30,
-        (byte) 131,
+        30,
+        131,
         byte.MaxValue,
         byte.MaxValue
             });
-            numArrayList.Add(new byte[4]
+            valueList.Add(new byte[4]
             {
-        (byte) 29,
-        (byte) 131,
+        29,
+        131,
         byte.MaxValue,
         byte.MaxValue
             });
-            for (int index1 = 0; index1 < squadtypes.ChunkCount; ++index1)
+            for (int typeIndex = 0; typeIndex < squadtypes.ChunkCount; ++typeIndex)
             {
-                scnr.AI_Squad_Types_Layout chunk1 = (scnr.AI_Squad_Types_Layout)(object)squadtypes.GetChunk(index1);
-                stringList.Add(chunk1.Squad_Type.Value.TrimEnd(new char[1]));
-                numArrayList.Add(new byte[4]
+                scnr.AI_Squad_Types_Layout squadType = (scnr.AI_Squad_Types_Layout)squadtypes.GetChunk(typeIndex);
+                nameList.Add(squadType.Squad_Type.Value.TrimEnd('\0'));
+                valueList.Add(new byte[4]
                 {
-          (byte) index1,
-          (byte) 0,
-          (byte) 0,
-          (byte) 64
+          (byte) typeIndex,
+          0,
+          0,
+          64
                 });
             }
-            for (int index1 = 0; index1 < squads.ChunkCount; ++index1)
+            for (int squadIndex = 0; squadIndex < squads.ChunkCount; ++squadIndex)
             {
-                scnr.AI_Squads_Layout chunk1 = (scnr.AI_Squads_Layout)(object)squads.GetChunk(index1);
-                stringList.Add(chunk1.Name.Value.TrimEnd(new char[1]));
-                numArrayList.Add(BitConverter.GetBytes(index1));
-                for (int index2 = 0; index2 < chunk1.AI_Actors.ChunkCount; ++index2)
+                scnr.AI_Squads_Layout squad = (scnr.AI_Squads_Layout)squads.GetChunk(squadIndex);
+                nameList.Add(squad.Name.Value.TrimEnd('\0'));
+                valueList.Add(BitConverter.GetBytes(squadIndex));
+                for (int actorIndex = 0; actorIndex < squad.AI_Actors.ChunkCount; ++actorIndex)
                 {
-                    scnr.AI_Squads_Layout.AI_Actors_Layout chunk2 = (scnr.AI_Squads_Layout.AI_Actors_Layout)(object)chunk1.AI_Actors.GetChunk(index2);
-                    stringList.Add(chunk1.Name.Value.TrimEnd(new char[1]) + "/" + chunk2.Name.Value);
-                    numArrayList.Add(new byte[4]
+                    scnr.AI_Squads_Layout.AI_Actors_Layout actor = (scnr.AI_Squads_Layout.AI_Actors_Layout)squad.AI_Actors.GetChunk(actorIndex);
+                    nameList.Add(squad.Name.Value.TrimEnd('\0') + "/" + actor.Name.Value);
+                    valueList.Add(new byte[4]
                     {
-            (byte) index2,
-            (byte) 0,
-            (byte) index1,
-            (byte) 192
+            (byte) actorIndex,
+            0,
+            (byte) squadIndex,
+            192
                     });
                 }
             }
-            this.names = new string[stringList.Count];
-            stringList.CopyTo(this.names);
-            this.values = new byte[numArrayList.Count][];
-            numArrayList.CopyTo(this.values);
+            this.names = new string[nameList.Count];
+            nameList.CopyTo(this.names);
+            this.values = new byte[valueList.Count][];
+            valueList.CopyTo(this.values);
         }
     }
     public class CSValues : Values
@@ -415,21 +413,21 @@ namespace H2G_Scripting
         /// </summary>
         public CSValues(TagBlock block)
         {
-            List<string> stringList = new List<string>();
-            List<byte[]> numArrayList = new List<byte[]>();
+            List<string> nameList = new List<string>();
+            List<byte[]> valueList = new List<byte[]>();
             for (int index = 0; index < block.ChunkCount; ++index)
             {
-                scnr.Scripts_Layout chunk = (scnr.Scripts_Layout)(object)block.GetChunk(index);
+                scnr.Scripts_Layout chunk = (scnr.Scripts_Layout)block.GetChunk(index);
                 if (chunk.Script_Type.Value == 5)
                 {
-                    stringList.Add(chunk.Name.Value.TrimEnd(new char[1]));
-                    numArrayList.Add(BitConverter.GetBytes(index));
+                    nameList.Add(chunk.Name.Value.TrimEnd('\0'));
+                    valueList.Add(BitConverter.GetBytes(index));
                 }
             }
-            this.names = new string[stringList.Count];
-            stringList.CopyTo(this.names);
-            this.values = new byte[numArrayList.Count][];
-            numArrayList.CopyTo(this.values);
+            this.names = new string[nameList.Count];
+            nameList.CopyTo(this.names);
+            this.values = new byte[valueList.Count][];
+            valueList.CopyTo(this.values);
         }
     }
     public class SBSPValues : Values
@@ -445,12 +443,12 @@ namespace H2G_Scripting
             this.values = new byte[block.ChunkCount * 2][];
             for (int index = 0; index < block.ChunkCount; ++index)
             {
-                scnr.Structure_BSPS_Layout chunk = (scnr.Structure_BSPS_Layout)(object)block.GetChunk(index);
+                scnr.Structure_BSPS_Layout chunk = (scnr.Structure_BSPS_Layout)block.GetChunk(index);
                 string tagName = chunk.Structure_BSP_0.TagName;
                 string[] parts = tagName.Split('\\');
-                string str = parts[parts.Length - 1];
+                string shortName = parts[parts.Length - 1];
                 this.names[index] = tagName;
-                this.names[index + block.ChunkCount] = str;
+                this.names[index + block.ChunkCount] = shortName;
                 this.values[index] = BitConverter.GetBytes(index);
                 this.values[index + block.ChunkCount] = BitConverter.GetBytes(index);
             }
@@ -464,37 +462,37 @@ namespace H2G_Scripting
         /// </summary>
         public LocValues(TagBlock block)
         {
-            List<string> stringList = new List<string>();
-            List<byte[]> numArrayList = new List<byte[]>();
-            scnr.Script_Locations_Layout chunk1 = (scnr.Script_Locations_Layout)(object)block.GetChunk(0);
-            for (int index1 = 0; index1 < chunk1.Groups.ChunkCount; ++index1)
+            List<string> nameList = new List<string>();
+            List<byte[]> valueList = new List<byte[]>();
+            scnr.Script_Locations_Layout locations = (scnr.Script_Locations_Layout)block.GetChunk(0);
+            for (int groupIndex = 0; groupIndex < locations.Groups.ChunkCount; ++groupIndex)
             {
-                scnr.Script_Locations_Layout.Groups_Layout chunk2 = (scnr.Script_Locations_Layout.Groups_Layout)(object)chunk1.Groups.GetChunk(index1);
-                stringList.Add(chunk2.Group_name.Value.TrimEnd(new char[1]));
-                numArrayList.Add(new byte[4]
+                scnr.Script_Locations_Layout.Groups_Layout group = (scnr.Script_Locations_Layout.Groups_Layout)locations.Groups.GetChunk(groupIndex);
+                nameList.Add(group.Group_name.Value.TrimEnd('\0'));
+                valueList.Add(new byte[4]
                 {
-          (byte) index1,
-          (byte) 0,
-          (byte) 0,
-          (byte) 192
+          (byte) groupIndex,
+          0,
+          0,
+          192
                 });
-                for (int index2 = 0; index2 < chunk2.Points.ChunkCount; ++index2)
+                for (int pointIndex = 0; pointIndex < group.Points.ChunkCount; ++pointIndex)
                 {
-                    scnr.Script_Locations_Layout.Groups_Layout.Points_Layout chunk3 = (scnr.Script_Locations_Layout.Groups_Layout.Points_Layout)(object)chunk2.Points.GetChunk(index2);
-                    stringList.Add(chunk2.Group_name.Value.TrimEnd(new char[1]) + "/" + chunk3.Point_name.Value.TrimEnd(new char[1]));
-                    numArrayList.Add(new byte[4]
+                    scnr.Script_Locations_Layout.Groups_Layout.Points_Layout point = (scnr.Script_Locations_Layout.Groups_Layout.Points_Layout)group.Points.GetChunk(pointIndex);
+                    nameList.Add(group.Group_name.Value.TrimEnd('\0') + "/" + point.Point_name.Value.TrimEnd('\0'));
+                    valueList.Add(new byte[4]
                     {
-            (byte) index2,
-            (byte) 0,
-            (byte) index1,
-            (byte) 0
+            (byte) pointIndex,
+            0,
+            (byte) groupIndex,
+            0
                     });
                 }
             }
-            this.names = new string[stringList.Count];
-            stringList.CopyTo(this.names);
-            this.values = new byte[numArrayList.Count][];
-            numArrayList.CopyTo(this.values);
+            this.names = new string[nameList.Count];
+            nameList.CopyTo(this.names);
+            this.values = new byte[valueList.Count][];
+            valueList.CopyTo(this.values);
         }
     }
     public class SOValues : Values
@@ -512,13 +510,13 @@ namespace H2G_Scripting
             this.types = new SOValues.ScriptObjectType[block.ChunkCount];
             for (int index = 0; index < block.ChunkCount; ++index)
             {
-                scnr.Script_Objects_Layout chunk = (scnr.Script_Objects_Layout)(object)block.GetChunk(index);
-                this.names[index] = chunk.Name.Value.TrimEnd(new char[1]);
+                scnr.Script_Objects_Layout chunk = (scnr.Script_Objects_Layout)block.GetChunk(index);
+                this.names[index] = chunk.Name.Value.TrimEnd('\0');
 
                 this.values[index] = new byte[4]
                 {
           (byte) index,
-          (byte) 0,
+          0,
           byte.MaxValue,
           byte.MaxValue
                 };
@@ -533,22 +531,22 @@ namespace H2G_Scripting
         /// </summary>
         public Values GetType(SOValues.ScriptObjectType type)
         {
-            Values type1 = new Values();
-            List<string> stringList = new List<string>();
-            List<byte[]> numArrayList = new List<byte[]>();
+            Values filtered = new Values();
+            List<string> nameList = new List<string>();
+            List<byte[]> valueList = new List<byte[]>();
             for (int index = 0; index < this.names.Length; ++index)
             {
                 if (this.types[index] == type)
                 {
-                    stringList.Add(this.names[index]);
-                    numArrayList.Add(this.values[index]);
+                    nameList.Add(this.names[index]);
+                    valueList.Add(this.values[index]);
                 }
             }
-            type1.names = new string[stringList.Count];
-            stringList.CopyTo(type1.names);
-            type1.values = new byte[numArrayList.Count][];
-            numArrayList.CopyTo(type1.values);
-            return type1;
+            filtered.names = new string[nameList.Count];
+            nameList.CopyTo(filtered.names);
+            filtered.values = new byte[valueList.Count][];
+            valueList.CopyTo(filtered.values);
+            return filtered;
         }
 
         public enum ScriptObjectType
