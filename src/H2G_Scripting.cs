@@ -750,11 +750,11 @@ namespace H2G_Scripting
 
         public ScriptString(string str)
         {
-            bool result;
-            float single;
+            bool boolean;
+            float number;
             // Bool and number literals are not stored in the string table. They all share cmd "#"
             // and position 0.
-            if (bool.TryParse(str, out result) || float.TryParse(str, out single))
+            if (bool.TryParse(str, out boolean) || float.TryParse(str, out number))
             {
                 this.cmd = "#";
                 this.position = 0;
@@ -771,18 +771,18 @@ namespace H2G_Scripting
                 // The new string goes after the last real terminator, and the run of 'Í' padding
                 // is kept the same length. Example: "ab\0ÍÍÍ" plus "cd" gives "ab\0cd\0ÍÍÍ", and
                 // position is 3.
-                string str1 = ScriptString.total.TrimEnd(new char[1] { 'Í' });
-                this.position = str1.Length;
-                int num = length - str1.Length;
-                ScriptString.total = str1 + str + "\0";
-                ScriptString.total = ScriptString.total.PadRight(ScriptString.total.Length + num, 'Í');
+                string stored = ScriptString.total.TrimEnd('Í');
+                this.position = stored.Length;
+                int padding = length - stored.Length;
+                ScriptString.total = stored + str + "\0";
+                ScriptString.total = ScriptString.total.PadRight(ScriptString.total.Length + padding, 'Í');
                 for (int index = 0; index < str.Length + 1; ++index)
                 {
-                    scnr.Script_Data_Layout tagBlockLayout = new scnr.Script_Data_Layout();
-                    tagBlockLayout.Character.Value = index >= str.Length ? (byte)0 : (byte)str[index];
+                    scnr.Script_Data_Layout character = new scnr.Script_Data_Layout();
+                    character.Character.Value = index >= str.Length ? (byte)0 : (byte)str[index];
                     // One Script_Data chunk is inserted per character plus the terminating zero,
                     // at the same offsets used in total, so the tag block and total stay aligned.
-                    ScriptString.scnr.Script_Data.InsertChunk((TagBlockLayout)tagBlockLayout, str1.Length + index);
+                    ScriptString.scnr.Script_Data.InsertChunk(character, stored.Length + index);
                 }
             }
         }
@@ -811,133 +811,125 @@ namespace H2G_Scripting
         public static void readStrings(ref DecompiledTagInterface tagInterface)
         {
             // Starts from an empty table, so an earlier scenario's strings are not kept.
-            ScriptString.scnr = (scnr)(object)((MetaInterface)tagInterface).Header.GetChunk(0);
+            ScriptString.scnr = (scnr)tagInterface.Header.GetChunk(0);
             ScriptString.total = "";
             for (int index = 0; index < ScriptString.scnr.Script_Data.ChunkCount; ++index)
             {
-                char ch = (char)((scnr.Script_Data_Layout)(object)ScriptString.scnr.Script_Data.GetChunk(index)).Character.Value;
-                string str = ScriptString.total;
-                char[] chArray = new char[1] { ch };
-                string newValue = new string(chArray);
-                ScriptString.total = str + newValue;
+                char ch = (char)((scnr.Script_Data_Layout)ScriptString.scnr.Script_Data.GetChunk(index)).Character.Value;
+                ScriptString.total += ch;
             }
         }
 
         public static void obfuscate()
         {
-            string str1 = ScriptString.total.TrimEnd(new char[1] { 'Í' });
-            string str2 = "";
+            string text = ScriptString.total.TrimEnd('Í');
+            string scrambled = "";
             Random random = new Random();
             // The loop stops one short of the trimmed length, so the final character keeps its
             // terminator. Every other character becomes a random letter 'a' to 'z' (97 to 122), or
             // a NUL about one time in six (when random.Next(0, 6) returns 0).
-            for (int index = 0; index < str1.Length - 1; ++index)
+            for (int index = 0; index < text.Length - 1; ++index)
             {
-                int num1 = random.Next(0, 6);
-                int num2 = random.Next(97, 123);
+                int roll = random.Next(0, 6);
+                int letter = random.Next(97, 123);
                 char ch = '\0';
-                if (num1 != 0)
-                    ch = (char)num2;
-                str2 += ch.ToString();
-                ((scnr.Script_Data_Layout)(object)ScriptString.scnr.Script_Data.GetChunk(index)).Character.Value = (byte)ch;
+                if (roll != 0)
+                    ch = (char)letter;
+                scrambled += ch.ToString();
+                ((scnr.Script_Data_Layout)ScriptString.scnr.Script_Data.GetChunk(index)).Character.Value = (byte)ch;
             }
-            string str3 = str2 + "\0";
             // Restores the original padded length so the table size does not change.
-            ScriptString.total = str3.PadRight(ScriptString.total.Length, 'Í');
+            ScriptString.total = (scrambled + "\0").PadRight(ScriptString.total.Length, 'Í');
         }
 
-        public static void encrpyt(string pass)
+        public static void encrypt(string pass)
         {
             pass = pass.ToLower();
             // Only the text before the trailing 'Í' padding is processed, and it is compared in
             // lowercase. The padding length is restored at the end.
-            string str1 = ScriptString.total.TrimEnd(new char[1] { 'Í' }).ToLower();
-            string str2 = "";
-            for (int index = 0; index < str1.Length; ++index)
+            string text = ScriptString.total.TrimEnd('Í').ToLower();
+            string result = "";
+            for (int index = 0; index < text.Length; ++index)
             {
                 // The pass repeats over the text by position. An empty pass makes this modulo
                 // throw DivideByZeroException.
-                int index1 = index % pass.Length;
-                char ch1 = pass[index1];
-                char ch2 = str1[index];
+                char key = pass[index % pass.Length];
+                char ch = text[index];
                 // Only letters are shifted: terminators, digits, underscores and every other
                 // character pass through, and their Script_Data chunks are not written. Decrypt
                 // shifts the same letters back, which lets the two round-trip.
-                if (ch2 >= 'a' && ch2 <= 'z')
+                if (ch >= 'a' && ch <= 'z')
                 {
-                    char ch3 = (char)((byte)ch1 - 97);
+                    char shift = (char)((byte)key - 97);
                     // Each letter is shifted forward by the pass letter's distance from 'a', with
                     // anything past 'z' wrapped back by 26 into the lowercase range. With pass "c"
                     // (shift 2), 'y' (121) becomes 123, which wraps to 123 - 123 + 97 = 97, so the
                     // result is 'a'.
-                    char ch4 = (char)((uint)ch2 + (uint)(byte)ch3);
-                    if ((int)ch4 > 122)
-                        ch4 = (char)((uint)((int)ch4 - 123) + 97U);
-                    str2 += ch4.ToString();
-                    ((scnr.Script_Data_Layout)(object)ScriptString.scnr.Script_Data.GetChunk(index)).Character.Value = (byte)ch4;
+                    char shifted = (char)(ch + (byte)shift);
+                    if (shifted > 122)
+                        shifted = (char)(shifted - 123 + 97);
+                    result += shifted.ToString();
+                    ((scnr.Script_Data_Layout)ScriptString.scnr.Script_Data.GetChunk(index)).Character.Value = (byte)shifted;
                 }
                 else
                 {
-                    str2 += ch2.ToString();
+                    result += ch.ToString();
                 }
             }
-            string str3 = str2;
             // Re-pads to the previous total length, so the string table keeps its allocated size.
-            ScriptString.total = str3.PadRight(ScriptString.total.Length, 'Í');
+            ScriptString.total = result.PadRight(ScriptString.total.Length, 'Í');
         }
 
         public static void decrypt(string pass)
         {
             pass = pass.ToLower();
-            string str1 = ScriptString.total.TrimEnd(new char[1] { 'Í' }).ToLower();
-            string str2 = "";
-            for (int index = 0; index < str1.Length; ++index)
+            string text = ScriptString.total.TrimEnd('Í').ToLower();
+            string result = "";
+            for (int index = 0; index < text.Length; ++index)
             {
-                int index1 = index % pass.Length;
-                char ch1 = pass[index1];
-                char ch2 = str1[index];
-                // The letters shifted must stay the ones encrpyt shifts, or decoding will shift
+                char key = pass[index % pass.Length];
+                char ch = text[index];
+                // The letters shifted must stay the ones encrypt shifts, or decoding will shift
                 // characters that were never encoded.
-                if (ch2 >= 'a' && ch2 <= 'z')
+                if (ch >= 'a' && ch <= 'z')
                 {
-                    char ch3 = (char)((byte)ch1 - 97);
-                    // This is the inverse of the shift in encrpyt. With pass "c", 'a' (97) minus 2
+                    char shift = (char)((byte)key - 97);
+                    // This is the inverse of the shift in encrypt. With pass "c", 'a' (97) minus 2
                     // gives 95, which is below 'a' and wraps forward by 26 to 123 - (97 - 95) = 121,
                     // giving 'y' back.
-                    char ch4 = (char)((uint)ch2 - (uint)(byte)ch3);
-                    if ((int)ch4 < 97)
-                        ch4 = (char)(123 - (97 - (uint)ch4));
-                    str2 += ch4.ToString();
-                    ((scnr.Script_Data_Layout)(object)ScriptString.scnr.Script_Data.GetChunk(index)).Character.Value = (byte)ch4;
+                    char shifted = (char)(ch - (byte)shift);
+                    if (shifted < 97)
+                        shifted = (char)(123 - (97 - shifted));
+                    result += shifted.ToString();
+                    ((scnr.Script_Data_Layout)ScriptString.scnr.Script_Data.GetChunk(index)).Character.Value = (byte)shifted;
                 }
                 else
                 {
-                    str2 += ch2.ToString();
+                    result += ch.ToString();
                 }
             }
-            string str3 = str2;
-            ScriptString.total = str3.PadRight(ScriptString.total.Length, 'Í');
+            ScriptString.total = result.PadRight(ScriptString.total.Length, 'Í');
         }
 
         public static void nullStrings()
         {
             for (int index = 0; index < ScriptString.scnr.script_syntax.ChunkCount; ++index)
             {
-                Syntax_Block syntax = ((scnr.Script_Syntax)(object)ScriptString.scnr.script_syntax.GetChunk(index)).syntax;
+                Syntax_Block syntax = ((scnr.Script_Syntax)ScriptString.scnr.script_syntax.GetChunk(index)).syntax;
                 // Only entries with a nonzero Expression_Index have their string pointer reset to
                 // 0, which is the offset of the single empty string written below.
                 if (syntax.Expression_Index != 0)
                     syntax.String_Pointer = 0;
             }
             ScriptString.scnr.Script_Data.RemoveAllChunks();
-            scnr.Script_Data_Layout tagBlockLayout1 = new scnr.Script_Data_Layout();
-            tagBlockLayout1.Character.Value = (byte)0;
-            scnr.Script_Data_Layout tagBlockLayout2 = new scnr.Script_Data_Layout();
-            tagBlockLayout2.Character.Value = (byte)205;
-            ScriptString.scnr.Script_Data.AddChunk((TagBlockLayout)tagBlockLayout1);
+            scnr.Script_Data_Layout terminator = new scnr.Script_Data_Layout();
+            terminator.Character.Value = 0;
+            scnr.Script_Data_Layout padding = new scnr.Script_Data_Layout();
+            padding.Character.Value = 205;
+            ScriptString.scnr.Script_Data.AddChunk(terminator);
             // The block is rebuilt as one zero byte followed by 205-valued bytes up to 1025
             // entries. 'Í' is character 205, so total below mirrors the block exactly.
-            ScriptString.scnr.Script_Data.PadReflexive((TagBlockLayout)tagBlockLayout2, 1025);
+            ScriptString.scnr.Script_Data.PadReflexive(padding, 1025);
             ScriptString.total = "\0".PadRight(1025, 'Í');
         }
     }

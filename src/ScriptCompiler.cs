@@ -361,7 +361,7 @@ namespace H2G_Scripting
                 MessageBox.Show("Please enter an ecnryption key.");
                 return;
             }
-            ScriptString.encrpyt(textPassword.Text);
+            ScriptString.encrypt(textPassword.Text);
             MessageBox.Show("Done.");
         }
 
