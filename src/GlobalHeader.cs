@@ -2,7 +2,6 @@ using System;
 using core;
 using core.H2;
 using scnr = core.H2.scnr;
-using Scripts_Layout = core.H2.scnr.Globals_Layout;
 using SyntaxEnum = H2G_Scripting.Syntax.SyntaxType;
 
 namespace H2G_Scripting
