@@ -174,8 +174,8 @@ namespace H2G_Scripting
                                 command.identity = int.Parse(reader.GetAttribute("identity"));
                                 command.name = reader.GetAttribute("name");
                                 command.permutations = new List<ScriptPermutation>();
-                                string name = reader.GetAttribute("class");
-                                string[] commandClassStrings = name.Split(new char[] { ';' });
+                                string classNames = reader.GetAttribute("class");
+                                string[] commandClassStrings = classNames.Split(new char[] { ';' });
                                 foreach (string c in commandClassStrings)
                                 {
                                     if (commandClasses[c] == null)
@@ -260,28 +260,28 @@ namespace H2G_Scripting
                                 Values.vehicle_seats.vehicles.Add(vehicle);
                                 break;
                             case "Override":
-                                Values values1 = Values.getValue(valuesSet);
-                                if (values1 == null)
+                                Values targetSet = Values.getValue(valuesSet);
+                                if (targetSet == null)
                                 {
                                     continue; //Something wrong happened! Value Set not found!
                                 }
                                 if (valuesSetAdd)
                                 {
-                                    string[] names = new string[values1.names.Length + valueNames.Count];
-                                    values1.names.CopyTo(names, 0);
-                                    byte[][] bytes = new byte[values1.names.Length + values.Count][];
-                                    values1.values.CopyTo(bytes, 0);
-                                    values1.names = names;
-                                    values1.values = bytes;
+                                    string[] names = new string[targetSet.names.Length + valueNames.Count];
+                                    targetSet.names.CopyTo(names, 0);
+                                    byte[][] bytes = new byte[targetSet.names.Length + values.Count][];
+                                    targetSet.values.CopyTo(bytes, 0);
+                                    targetSet.names = names;
+                                    targetSet.values = bytes;
                                 }
                                 else //clear the set and start over...
                                 {
-                                    values1.names = new string[valueNames.Count];
-                                    values1.values = new byte[values.Count][];
+                                    targetSet.names = new string[valueNames.Count];
+                                    targetSet.values = new byte[values.Count][];
                                 }
                                 for (int i = 0; i < valueNames.Count; i++)
                                 {
-                                    int j = values1.names.Length - valueNames.Count + i;
+                                    int j = targetSet.names.Length - valueNames.Count + i;
                                     //parse hex string to bytes
                                     byte[] bytes = new byte[4];
                                     for (int z = 0; z < 4; z++)
@@ -290,8 +290,8 @@ namespace H2G_Scripting
                                         bytes[z] = Byte.Parse(str, System.Globalization.NumberStyles.HexNumber);
                                     }
                                     //apply values
-                                    values1.names[j] = valueNames[i];
-                                    values1.values[j] = bytes;
+                                    targetSet.names[j] = valueNames[i];
+                                    targetSet.values[j] = bytes;
                                 }
                                 break;
                         }
@@ -384,17 +384,17 @@ namespace H2G_Scripting
 
         private void buttonDecompileAll_Click(object sender, EventArgs e)
         {
-            SaveFileDialog ofd = new SaveFileDialog();
-            ofd.DefaultExt = "txt";
-            ofd.Filter = "Text|*.txt|All Files|*.*";
-            ofd.OverwritePrompt = true;
-            DialogResult result = ofd.ShowDialog();
+            SaveFileDialog sfd = new SaveFileDialog();
+            sfd.DefaultExt = "txt";
+            sfd.Filter = "Text|*.txt|All Files|*.*";
+            sfd.OverwritePrompt = true;
+            DialogResult result = sfd.ShowDialog();
             if (result != DialogResult.OK)
             {
                 return;
             }
 
-            string filename = ofd.FileName;
+            string filename = sfd.FileName;
             string text = ";" + metaLocation;
             text += "\r\n;Decompiled by Kestrel Vane's Script Tools for H2G\r\n";
             DateTime start = DateTime.Now;
