@@ -427,11 +427,11 @@ namespace H2G_Scripting
             {
                 scnr.Script_Syntax first = new scnr.Script_Syntax();
                 first.syntax.Expression_Index = 0;
-                first.syntax.Identity = (short)-17734;
-                first.syntax.Value_Type = (core.TagInterface.Syntax_Block.ValueTypeEnum)47802;
-                first.syntax.Expression_Type = unchecked((core.TagInterface.Syntax_Block.ExpressionTypeEnum)(-17734));
-                first.syntax.Sibling_Pointer = -1162167622;
-                first.syntax.String_Pointer = -1162167622;
+                first.syntax.Identity = -0x4546;
+                first.syntax.Value_Type = (core.TagInterface.Syntax_Block.ValueTypeEnum)0xBABA;
+                first.syntax.Expression_Type = unchecked((core.TagInterface.Syntax_Block.ExpressionTypeEnum)(-0x4546));
+                first.syntax.Sibling_Pointer = unchecked((int)0xBABABABA);
+                first.syntax.String_Pointer = unchecked((int)0xBABABABA);
                 first.syntax.Value = new byte[] { 0xBA, 0xBA, 0xBA, 0xBA };
                 scenario.script_syntax.PadReflexive(first, 512);
             }
