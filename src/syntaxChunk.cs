@@ -103,9 +103,9 @@ namespace H2G_Scripting
                 // stays on one line.
                 if (syntax.type == Syntax.SyntaxType.global)
                 {
-                    string dummy = syntax.scriptText.Replace("\r\n"+indent,"");
-                    if (dummy != syntax.scriptText)
-                        syntax.scriptText = dummy + " ";
+                    string flattened = syntax.scriptText.Replace("\r\n"+indent,"");
+                    if (flattened != syntax.scriptText)
+                        syntax.scriptText = flattened + " ";
                 }
             }
 
@@ -674,8 +674,8 @@ namespace H2G_Scripting
             //trim off any material information in the name
             if (str.IndexOf('.') > -1)
                 str = str.Substring(0, str.IndexOf('.'));
-            string dir_name = Values.Tags[(int)type];
-            TagInterface.TagDefinition tag = Tag_Layouts.GetTagCategory(Map.HaloVersionEnum.Halo2).GetTagDefinitionByTagType(dir_name);
+            string tagType = Values.Tags[(int)type];
+            TagInterface.TagDefinition tag = Tag_Layouts.GetTagCategory(Map.HaloVersionEnum.Halo2).GetTagDefinitionByTagType(tagType);
             
             //Build tag name
             string dir = ProgramSettings.DecompiledTagsPath + "\\H2\\";
